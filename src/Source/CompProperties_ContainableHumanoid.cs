@@ -1,0 +1,12 @@
+using Verse;
+
+namespace HumanoidContainment
+{
+    public class CompProperties_ContainableHumanoid : CompProperties
+    {
+        public CompProperties_ContainableHumanoid()
+        {
+            compClass = typeof(CompContainableHumanoid);
+        }
+    }
+}
