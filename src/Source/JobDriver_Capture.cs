@@ -45,7 +45,11 @@ namespace HumanoidContainment
             wait.PlaySustainerOrSound(SoundDefOf.Roping, 1f);
             yield return wait;
 
-            yield return Toils_General.Do(delegate { Container.SetHeldPawn(TargetPawn); });
+            yield return Toils_General.Do(delegate
+            {
+                pawn.carryTracker.TryDropCarriedThing(Container.Position, ThingPlaceMode.Direct, out _);
+                Container.SetHeldPawn(TargetPawn);
+            });
         }
     }
 }

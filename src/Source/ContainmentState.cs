@@ -1,0 +1,10 @@
+namespace HumanoidContainment
+{
+    public enum ContainmentState
+    {
+        Empty,
+        Capturing,
+        Occupied,
+        Releasing
+    }
+}
