@@ -121,7 +121,7 @@ public class Pawn_JobTracker(Pawn pawn)
     public void JobTrackerTick()
     {
         var job = curJob != null ? null : DefDatabase<ThinkTreeDef>.AllDefs.Select(def => def.thinkRoot.Issue(pawn))
-            .Concat(DefDatabase<WorkGiverDef>.AllDefs.Where(_ => pawn.IsColonist).Select(def => def.Worker)
+            .Concat((pawn.IsColonist ? DefDatabase<WorkGiverDef>.AllDefs : []).Select(def => def.Worker)
                 .SelectMany(scanner => scanner.PotentialWorkThingsGlobal(pawn).Where(t => scanner.HasJobOnThing(pawn, t))
                     .Select(t => scanner.JobOnThing(pawn, t))))
             .FirstOrDefault(found => found != null);
