@@ -273,7 +273,7 @@ public static class Scribe
     {
         var (oldNode, oldMode) = (node, mode);
         (node, mode) = (tree, newMode);
-        obj.ExposeData();
+        obj?.ExposeData();
         (node, mode) = (oldNode, oldMode);
         return tree;
     }
@@ -309,9 +309,9 @@ public static class Scribe_Deep
     {
         var tree = Scribe.mode == LoadSaveMode.Saving ? Scribe.Save(target) : null;
         Scribe.Look(ref tree, label, null);
-        if (Scribe.mode == LoadSaveMode.LoadingVars && tree != null)
+        if (Scribe.mode == LoadSaveMode.LoadingVars)
         {
-            Scribe.Load(target = new T(), tree);
+            Scribe.Load(target = tree == null ? default : new T(), tree);
         }
     }
 }

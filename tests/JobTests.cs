@@ -196,6 +196,8 @@ public class JobTests
         var loadedPawn = (Pawn)ThingMaker.MakeThing(pawn.def);
         Scribe.Load(loadedPawn, Scribe.Save(pawn));
         Assert.Same(container, ContainerOf(loadedPawn));
+        Scribe.Load(loaded, new());
+        Assert.NotNull(loaded.settings);
     }
 
     [Fact]

@@ -378,6 +378,7 @@ namespace HumanoidContainment
             Scribe_References.Look(ref targetPawn, "targetPawn");
             Scribe_Values.Look(ref isChangingMap, "isChangingMap");
             Scribe_Deep.Look(ref settings, "settings");
+            settings ??= new ContainerSettings();
         }
     }
 }
