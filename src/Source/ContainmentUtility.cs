@@ -74,7 +74,7 @@ namespace HumanoidContainment
                 null,
                 BaseContent.ClearTex,
                 true,
-                OnGuidAction);
+                OnGuiAction);
             SoundDefOf.Tick_Tiny.PlayOneShotOnCamera();
             return;
 
@@ -93,7 +93,7 @@ namespace HumanoidContainment
                 return pawn != null && CanCapture(pawn, out _, out _);
             }
 
-            void OnGuidAction(LocalTargetInfo target)
+            void OnGuiAction(LocalTargetInfo target)
             {
                 string tooltip;
                 Texture2D icon;
