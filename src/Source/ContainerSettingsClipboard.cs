@@ -52,7 +52,7 @@ namespace HumanoidContainment
                 },
                 hotKey = KeyBindingDefOf.Misc4
             };
-            Command_Action command_Action = new Command_Action
+            Command_Action pasteCommand = new Command_Action
             {
                 icon = PasteSettings,
                 defaultLabel = "HumanoidContainment.CommandPasteSettingsLabel".Translate(),
@@ -66,10 +66,10 @@ namespace HumanoidContainment
             };
             if (!HasCopiedSettings)
             {
-                command_Action.Disable();
+                pasteCommand.Disable();
             }
 
-            yield return command_Action;
+            yield return pasteCommand;
         }
     }
 }
