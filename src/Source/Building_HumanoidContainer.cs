@@ -208,7 +208,7 @@ namespace HumanoidContainment
 
             if (heldPawn != null)
             {
-                foreach (var option in ((Thing) heldPawn).GetFloatMenuOptions(selectedPawn))
+                foreach (var option in heldPawn.GetFloatMenuOptions(selectedPawn))
                 {
                     yield return option;
                 }
