@@ -25,10 +25,10 @@ namespace HumanoidContainment
             Scribe_Values.Look(ref Rotation, "Rotation", Settings.DefaultRotation);
         }
 
-        public static void Draw(Listing_Standard listing, IntVec3 Rotation, Action<IntVec3> onRotationChange)
+        public static void Draw(Listing_Standard listing, IntVec3 rotation, Action<IntVec3> onRotationChange)
         {
             if (listing.ButtonTextLabeledPct(
-                    "HumanoidContainment.Rotation".Translate(), TranslateRotation(Rotation),
+                    "HumanoidContainment.Rotation".Translate(), TranslateRotation(rotation),
                     0.7f, TextAnchor.MiddleLeft, null,
                     "HumanoidContainment.RotationDesc".Translate())
                )
